@@ -6,9 +6,13 @@ using System.Collections.Generic;
 
 namespace PaymentSdkUi
 {
-    internal sealed partial class BarcodeScanResult : IBarcodeScanResultClass
+    public sealed partial class BarcodeScanResult : IBarcodeScanResultClass
     {
         private ZebraBarcodeConverter barcode_converter_ = new ZebraBarcodeConverter();
+
+        public string Text { get; }
+
+        public BarcodeFormat Type { get; }
 
         /// <summary>
         /// The ZXing type is converted once here, so Type holds the converter's value and every

@@ -23,6 +23,7 @@ using Windows.Media;
 using ZXing;
 using Windows.Media.Devices;
 using Windows.Media.Capture.Frames;
+using Windows.Media.Core;
 
 // The User Control item template is documented at https://go.microsoft.com/fwlink/?LinkId=234236
 
@@ -54,9 +55,16 @@ namespace PaymentSdkUi
         private readonly BarcodeQueue barcode_queue_ = new BarcodeQueue();
         private readonly MediaPlayer media_player_ = new MediaPlayer();
 
+        private bool IsShowingPreview { get; set; }
+        /// <summary>
+        /// The options of the last StartPreview(options); StartPreview() before any uses the defaults.
+        /// </summary>
+        private BarcodeScanOptions ScanConfiguration { get; set; } = new BarcodeScanOptions();
+
         public BarcodeScannerControl()
         {
             this.InitializeComponent();
+            media_player_.Source = MediaSource.CreateFromUri(new Uri("ms-appx:///PaymentSdkUi/Assets/beep.wav"));
         }
         
         /** Clear the Barcode Queue and turnoff the camera with its preview. */

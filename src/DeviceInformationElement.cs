@@ -5,6 +5,7 @@
  * DeviceInformation, and PropertyChanged tells bound views about the new values. UpdateAsync
  * applies enumeration updates to the wrapped object and re-announces its properties.
  */
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;

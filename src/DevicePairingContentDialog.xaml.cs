@@ -7,7 +7,6 @@
  * the dialog hides. Closing the dialog by cancel, by persisting or by any other route detaches the
  * handlers and stops the sources.
  */
-using Microsoft.Toolkit.Uwp.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -135,7 +134,7 @@ namespace PaymentSdkUi
 
             device_lost_ = (object sender, string identifier) =>
             {
-                foreach (var device in recent_devices_)
+                foreach (var device in pairable_devices_)
                 {
                     if (identifier.Equals(device.Id))
                     {

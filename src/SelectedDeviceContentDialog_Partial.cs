@@ -10,7 +10,7 @@ using Windows.UI.Xaml.Controls;
 
 namespace PaymentSdkUi
 {
-    internal sealed partial class SelectedDeviceContentDialog : ContentDialog, ISelectedDeviceContentDialogClass
+    public sealed partial class SelectedDeviceContentDialog : ContentDialog, ISelectedDeviceContentDialogClass
     {
         private PaymentSDK.PaymentSdk payment_sdk_;
 

@@ -13,7 +13,7 @@ using Windows.UI.Xaml.Navigation;
 
 namespace PaymentSdkUi
 {
-    internal sealed partial class TrainingPage : Page
+    public sealed partial class TrainingPage : Page
     {
         private readonly LocalizedAssets localized_assets_ = new LocalizedAssets();
         /// <summary>
@@ -47,6 +47,7 @@ namespace PaymentSdkUi
                 throw new ArgumentException("This class expects an instance of PaymentSdk be provided");
             }
             accessibility_manager_ = payment_sdk_.AccessibilityManager;
+            accessibility_manager_.MessageReceived += AccessibilityMessageReceived;
 
             base.OnNavigatedTo(e);
         }

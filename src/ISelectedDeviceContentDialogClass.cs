@@ -1,0 +1,9 @@
+namespace PaymentSdkUi
+{
+    /// <summary>
+    /// The class interface of SelectedDeviceContentDialog.
+    /// </summary>
+    public interface ISelectedDeviceContentDialogClass
+    {
+    }
+}
