@@ -38,7 +38,9 @@ namespace PaymentSdkUi.Tests
             queue.SetSizeLimit(2);
             Assert.Empty(queue.ResultMatch(2));
             queue.Enqueue(Scan("a"));
+            queue.Enqueue(Scan("a"));
             Assert.Equal(2, queue.ResultMatch(2).Count);
+            Assert.Empty(queue.ResultMatch(3));
 
             queue.Clear();
             Assert.Empty(queue.ResultMatch(1));
