@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace PaymentSdkUi
 {
@@ -21,16 +22,21 @@ namespace PaymentSdkUi
             // Enqueue.
             PruneList();
         }
+        // Clear runs on the UI thread while the polling task enqueues and matches, so these three
+        // take the queue's lock.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void Clear()
         {
             list_of_codes_.Clear();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void Enqueue(BarcodeScanResult result)
         {
             if (result == null) { throw new NullReferenceException("Null entries are not allowed"); }
             while (list_of_codes_.Count >= GetSizeLimit()) list_of_codes_.RemoveFirst();
             list_of_codes_.AddLast(result);
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal List<BarcodeScanResult> ResultMatch(int confidence_count)
         {
             if (list_of_codes_.Count == 0) return new List<BarcodeScanResult>();

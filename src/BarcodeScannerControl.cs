@@ -150,6 +150,9 @@ namespace PaymentSdkUi
                 // makes the next start create a fresh instance.
                 await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, delegate ()
                 {
+                    // A concurrent cleanup, such as StopPreview from a single-scan handler, may
+                    // already have released it.
+                    if (this.media_capture_ == null) return;
                     this.PreviewControl.Source = null;
                     if (this.display_request_ != null)
                     {
@@ -237,10 +240,17 @@ namespace PaymentSdkUi
         /** Start the preview and also start the thread that check for new barcodes in the stream */
         private async Task StartPreviewAsync()
         {
+            // A capture left by a start that found the camera busy is released with its display
+            // request before the next one is made.
+            if (media_capture_ != null)
+            {
+                await CleanupCameraAsync();
+            }
+
             try
             {
-                // A new capture object is made on each start. If access is refused, the method
-                // returns without setting IsShowingPreview.
+                // A new capture object is made on each start. If access is refused, it is disposed
+                // and the method returns without setting IsShowingPreview.
                 media_capture_ = new MediaCapture();
                 await media_capture_.InitializeAsync();
                 display_request_.RequestActive();
@@ -250,6 +260,8 @@ namespace PaymentSdkUi
             catch (UnauthorizedAccessException)
             {
                 // If the user has disabled their webcam this exception is thrown
+                media_capture_.Dispose();
+                media_capture_ = null;
                 return;
             }
 

@@ -3,7 +3,8 @@
  * list entry. Each constructor fills the display properties from its source and sets
  * ConnectionType to one of three fixed labels. A glyph image is then loaded from the wrapped
  * DeviceInformation, and PropertyChanged tells bound views about the new values. UpdateAsync
- * applies enumeration updates to the wrapped object and re-announces its properties.
+ * applies enumeration updates to the wrapped object, copies its new name and pairing state and
+ * re-announces its properties.
  */
 using System;
 using System.Collections.Generic;
@@ -36,7 +37,7 @@ namespace PaymentSdkUi
         /// <summary>
         /// Gets the name of the device element.
         /// </summary>
-        public string Name { get; } = "Unknown";
+        public string Name { get; private set; } = "Unknown";
 
         /// <summary>
         /// Gets the IP of the device element.
@@ -59,6 +60,7 @@ namespace PaymentSdkUi
         public bool CanPair
         {
             get;
+            private set;
         }
 
         /// <summary>
@@ -67,6 +69,7 @@ namespace PaymentSdkUi
         public bool IsPaired
         {
             get;
+            private set;
         }
 
         public string ConnectionType
@@ -155,6 +158,12 @@ namespace PaymentSdkUi
             // Dereferences DeviceInformation, so this method only works on elements built from a
             // DeviceInformation, not on network ones.
             this.DeviceInformation.Update(deviceInfoUpdate);
+            Name = DeviceInformation.Name;
+            if (DeviceInformation.Pairing != null)
+            {
+                this.IsPaired = DeviceInformation.Pairing.IsPaired;
+                this.CanPair = DeviceInformation.Pairing.CanPair;
+            }
 
             OnPropertyChanged("Kind");
             OnPropertyChanged("Id");
@@ -179,6 +188,7 @@ namespace PaymentSdkUi
                 // The bitmap is published only after its source has loaded, so bindings never see
                 // a half-initialised image.
                 await image.SetSourceAsync(deviceThumbnail);
+                deviceThumbnail.Dispose();
                 GlyphBitmapImage = image;
                 OnPropertyChanged("GlyphBitmapImage");
                 image = null;

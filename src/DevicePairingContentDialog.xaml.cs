@@ -34,6 +34,10 @@ namespace PaymentSdkUi
         /// the serial watcher.
         /// </summary>
         private bool show_network_;
+        /// <summary>
+        /// Set on Closing, so that a start still waiting for the Bluetooth lookup starts nothing.
+        /// </summary>
+        private bool closed_;
         private const string SelectorQueryString = "(System.Devices.Aep.ProtocolId:=\"{e0cbf06c-cd8b-4647-bb8a-263b43f0f974}\") AND (System.Devices.Aep.CanPair:=System.StructuredQueryType.Boolean#True OR System.Devices.Aep.IsPaired:=System.StructuredQueryType.Boolean#True) ";
 
         PaymentSDK.PaymentSdk payment_sdk_;
@@ -102,6 +106,7 @@ namespace PaymentSdkUi
         private void ShowDevicePairing(ContentDialog sender, ContentDialogOpenedEventArgs args)
         {
             this.DataContext = this;
+            closed_ = false;
             // Fire-and-forget: the async void method returns to this handler at its first await,
             // and any exception it throws is not seen here.
             StartDeviceWatcherAsync();
@@ -109,6 +114,7 @@ namespace PaymentSdkUi
 
         private void HideDevicePairing(ContentDialog sender, ContentDialogClosingEventArgs args)
         {
+            closed_ = true;
             StopDeviceWatcher();
         }
 
@@ -117,13 +123,14 @@ namespace PaymentSdkUi
             // The watcher and scanner setup below begins only after the adapter and radio lookups
             // finish.
             await IsBluetoothEnabledAsync();
+            if (closed_) return;
 
             // Empty handlers are still created so they can be subscribed now and unsubscribed by
             // reference later.
             scan_started_ = () => { };
             scan_ended_ = (object sender, PaymentSDK.ScanResult result) => { };
-            // Scanner callbacks can arrive off the UI thread, so the add is dispatched. No Id
-            // check is made, so a device reported twice is listed twice.
+            // Scanner callbacks can arrive off the UI thread, so the add and the removal are
+            // dispatched. No Id check is made, so a device reported twice is listed twice.
             device_found_ = async (object sender, PaymentSDK.ScannedDevice device) =>
             {
                 await Dispatcher.RunAsync(CoreDispatcherPriority.High, delegate
@@ -132,16 +139,19 @@ namespace PaymentSdkUi
                 });
             };
 
-            device_lost_ = (object sender, string identifier) =>
+            device_lost_ = async (object sender, string identifier) =>
             {
-                foreach (var device in pairable_devices_)
+                await Dispatcher.RunAsync(CoreDispatcherPriority.High, delegate
                 {
-                    if (identifier.Equals(device.Id))
+                    foreach (var device in pairable_devices_)
                     {
-                        pairable_devices_.Remove(device);
-                        return;
+                        if (identifier.Equals(device.Id))
+                        {
+                            pairable_devices_.Remove(device);
+                            return;
+                        }
                     }
-                }
+                });
             };
 
             if (true == this.show_network_)
@@ -275,6 +285,7 @@ namespace PaymentSdkUi
                 this.usb_device_watcher_.Updated -= this.handler_pairable_device_updated_;
                 this.usb_device_watcher_.Removed -= this.handler_pairable_device_removed_;
                 this.usb_device_watcher_.EnumerationCompleted -= this.handler_enum_completed_;
+                this.usb_device_watcher_.Stopped -= this.handler_stopped_;
 
                 // DeviceWatcher.Stop throws unless the watcher is Started or EnumerationCompleted,
                 // so the status is checked first; this also covers a repeated call while it is
@@ -357,7 +368,7 @@ namespace PaymentSdkUi
             if (null == element) return;
 
             // Both lists are disabled to block a second pick while pairing or persisting runs;
-            // PairDevice re-enables them.
+            // PairDevice, or this method after a persist that saves nothing, re-enables them.
             PairableResultsListView.IsEnabled = false;
             KnownDevicesResultsListView.IsEnabled = false;
             if (true == element.CanPair)
@@ -367,6 +378,8 @@ namespace PaymentSdkUi
             else
             {
                 PersistDevice(element);
+                PairableResultsListView.IsEnabled = true;
+                KnownDevicesResultsListView.IsEnabled = true;
             }
         }
 
