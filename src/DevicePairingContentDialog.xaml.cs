@@ -87,7 +87,7 @@ namespace PaymentSdkUi
         /// Only stores the arguments and wires the open and close events; no scanning starts until
         /// the dialog is shown.
         /// </summary>
-        public DevicePairingContentDialog([System.Runtime.InteropServices.In] PaymentSDK.PaymentSdk payment_sdk, [System.Runtime.InteropServices.In] bool network)
+        public DevicePairingContentDialog(PaymentSDK.PaymentSdk payment_sdk, bool network)
         {
             this.InitializeComponent();
 
@@ -331,7 +331,7 @@ namespace PaymentSdkUi
         }
 
         /// <summary>
-        /// Only a "Network" entry produces a configuration. Every other type returns early, which
+        /// Only a Network entry produces a configuration. Every other type returns early, which
         /// leaves the dialog open and the lists as they were.
         /// </summary>
         private void PersistDevice(DeviceInformationElement deviceInformationElement)
@@ -339,15 +339,15 @@ namespace PaymentSdkUi
             var configuration = new StringMap();
             switch (deviceInformationElement.ConnectionType)
             {
-                case "Network":
+                case DeviceInformationElement.Network:
                     // The address is the element's Ip, and "tcpip" is stored as the connection
                     // type under the SDK's own key constants.
                     configuration.Add(PaymentSDK.PsdkDeviceInformation.DEVICE_ADDRESS_KEY, deviceInformationElement.Ip);
                     configuration.Add(PaymentSDK.PsdkDeviceInformation.DEVICE_CONNECTION_TYPE_KEY, "tcpip");
                     break;
-                case "Bluetooth":
+                case DeviceInformationElement.Bluetooth:
                     return;
-                case "USB":
+                case DeviceInformationElement.Usb:
                     return;
                 default:
                     return;
