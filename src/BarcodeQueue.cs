@@ -42,9 +42,9 @@ namespace PaymentSdkUi
             if (list_of_codes_.Count == 0) return new List<BarcodeScanResult>();
             // The newest entry counts toward the total, so with confidence 3, two earlier equal
             // scans plus the newest one return three results.
-            var resultCondidence = list_of_codes_.Where(x => x.Equals(list_of_codes_.Last.Value)).ToList();
-            if (resultCondidence.Count < confidence_count) return new List<BarcodeScanResult>();
-            return resultCondidence;
+            var resultConfidence = list_of_codes_.Where(x => x.Equals(list_of_codes_.Last.Value)).ToList();
+            if (resultConfidence.Count < confidence_count) return new List<BarcodeScanResult>();
+            return resultConfidence;
         }
         private void PruneList()
         {

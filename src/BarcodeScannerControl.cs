@@ -166,7 +166,7 @@ namespace PaymentSdkUi
         }
 
         /**
-         * The task that, when awaited, gets the preivew frame from the camera and checks
+         * The task that, when awaited, gets the preview frame from the camera and checks
          * it for any readable barcodes.
          */
         private async Task GetFrame()
