@@ -191,7 +191,6 @@ namespace PaymentSdkUi
                 deviceThumbnail.Dispose();
                 GlyphBitmapImage = image;
                 OnPropertyChanged("GlyphBitmapImage");
-                image = null;
             }
             else
             {
